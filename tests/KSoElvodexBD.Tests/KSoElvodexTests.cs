@@ -1,12 +1,10 @@
 using System;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
-using KSoElvodexBD;
 using Xunit;
 
 namespace KSoElvodexBD.Tests
