@@ -31,7 +31,7 @@ namespace KactusServer
                 }
             }
             var host = new ServiceHost(typeof(Server));
-            host.AddServiceEndpoint(typeof(IKSoElvodexWCF), new NetTcpBinding(SecurityMode.None),
+            host.AddServiceEndpoint(typeof(IKSoElvodexWCF), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://localhost:" + port + "/IKSoElvodexWCF");
             host.Open();
             return host;
