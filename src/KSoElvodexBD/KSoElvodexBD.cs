@@ -19,8 +19,8 @@ namespace KSoElvodexBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -523,17 +523,17 @@ namespace KSoElvodexBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            com = new ServiceWrapper<IKSoElvodexWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKSoElvodexWCF>(host, port).Channel;
         }
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
             {
