@@ -81,7 +81,7 @@ namespace KSoElvodexBD
 
             object[] parametros;
 
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 parametros = (object[])Params;
             else
             {
@@ -137,10 +137,7 @@ namespace KSoElvodexBD
 
             try
             {
-                Data = null;
-
-                Data = com.AS_DataRequest(ProviderName, parametros);
-                return Data;
+                return com.AS_DataRequest(ProviderName, parametros);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -149,8 +146,7 @@ namespace KSoElvodexBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                Data = com.AS_DataRequest(ProviderName, parametros);
-                return Data;
+                return com.AS_DataRequest(ProviderName, parametros);
             }
             catch (System.TimeoutException ex)
             {
@@ -166,8 +162,7 @@ namespace KSoElvodexBD
         {
             try
             {
-                var results = com.AS_GetProviderNames();
-                return results;
+                return com.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -176,8 +171,7 @@ namespace KSoElvodexBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                var results = com.AS_GetProviderNames();
-                return results;
+                return com.AS_GetProviderNames();
             }
             catch (System.TimeoutException ex)
             {
@@ -193,8 +187,7 @@ namespace KSoElvodexBD
         {
             try
             {
-                var results = com.AS_GetParams(ProviderName, ref OwnerData);
-                return results;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -203,8 +196,7 @@ namespace KSoElvodexBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                var results = com.AS_GetParams(ProviderName, ref OwnerData);
-                return results;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.TimeoutException ex)
             {
@@ -220,8 +212,7 @@ namespace KSoElvodexBD
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); ;
-
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -230,7 +221,7 @@ namespace KSoElvodexBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); ;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException ex)
             {
@@ -275,7 +266,7 @@ namespace KSoElvodexBD
             {
                 g_data_in = p_data_in;
 
-                object[] pDataIN = (object[])(p_data_in);
+                object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
                 int results = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
@@ -353,9 +344,7 @@ namespace KSoElvodexBD
         {
             try
             {
-                var results = com.BuscarFechaServidor();
-
-                return results;
+                return com.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -432,9 +421,7 @@ namespace KSoElvodexBD
             try
             {
                 object[] parametros = (object[])pDataIN;
-                int results = com.GenerarRMT(parametros);
-
-                return results;
+                return com.GenerarRMT(parametros);
             }
             catch (System.ServiceModel.FaultException ex)
             {
